@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using LORBEREL.Common;
 using LORBEREL.Common.Dom;
 
 namespace LORBEREL.Core.Visuals

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LORBEREL.Common;
 using LORBEREL.Common.Dom;
-using LORBEREL.Core.Arrange;
 using LORBEREL.Core.ArrangeStrategy;
 using LORBEREL.Core.Impa;
 

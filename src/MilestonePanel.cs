@@ -1,5 +1,3 @@
-using Lorberel.Core.Panels;
-
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,8 +2,6 @@ using System;
 
 using LORBEREL.Common;
 using LORBEREL.Common.Dom;
-using LORBEREL.Core.Abstract;
-using LORBEREL.Core.Data;
 
 namespace LORBEREL.Core.Visuals
 {

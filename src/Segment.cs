@@ -1,4 +1,5 @@
 using System;
+using LORBEREL.Common;
 using LORBEREL.Common.Dom;
 
 namespace LORBEREL.Core.Visuals

@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using LORBEREL.Common;
+using LORBEREL.Common.Dom;
+using LORBEREL.Core.Visuals;
+
+namespace Lorberel.Tests
+{
+    /// <summary>
+    /// Builds the visuals a caller hands to the library. Text is 10pt: 5 wide a character, 12 high a line.
+    /// </summary>
+    internal static class Build
+    {
+        public static readonly DateTime Start = new DateTime(2026, 1, 1);
+
+        public static TextVisual Text(string text)
+        {
+            return new TextVisual { Text = text, FontSize = 10 };
+        }
+
+        public static ShapeVisual Marker(ShapeTypes shapeType, double size = 10)
+        {
+            return new ShapeVisual { ShapeType = shapeType, MaxWidth = size, MaxHeight = size };
+        }
+
+        public static MilestoneDetailsVisual Details(Milestone milestone, string title, string date = "Date")
+        {
+            return new MilestoneDetailsVisual { DataContext = milestone, TitleTextElement = Text(title), DateTextElement = Text(date) };
+        }
+
+        public static Milestone Milestone(int day, MilestoneShapes shape = MilestoneShapes.Triangle, bool hasPole = true)
+        {
+            var milestone = new Milestone { Id = Guid.NewGuid(), Date = Start.AddDays(day), HasPole = hasPole };
+            milestone.Style.Shape = shape;
+            return milestone;
+        }
+
+        public static T MilestoneVisual<T>(int day, string title, ShapeTypes shapeType = ShapeTypes.Triangle, MilestoneShapes shape = MilestoneShapes.Triangle, bool hasPole = true) where T : MilestoneVisual, new()
+        {
+            var milestone = Milestone(day, shape, hasPole);
+            return new T { DataContext = milestone, Details = Details(milestone, title), Marker = Marker(shapeType) };
+        }
+
+        public static MilestonesClusterVisual Cluster(params int[] days)
+        {
+            var milestones = new List<Milestone>();
+            var details = new List<MilestoneDetailsVisual>();
+            foreach (var day in days)
+            {
+                var milestone = Milestone(day);
+                milestones.Add(milestone);
+                details.Add(Details(milestone, "M" + day));
+            }
+
+            return new MilestonesClusterVisual
+            {
+                Id = Guid.NewGuid(),
+                DataContext = milestones,
+                Details = new ClusteredMilestoneDetails(details),
+                Marker = Marker(ShapeTypes.Triangle),
+                ConnectorColor = new Color(255, 200, 0, 0)
+            };
+        }
+    }
+}
