@@ -140,8 +140,8 @@ namespace LORBEREL.Core.Visuals
             }
 
             // Flipping runs after every position is set, so it mirrors the finished layout around
-            // the band height.
-            if (VerticalFlow == VerticalFlow.Up)
+            // the band height; only a panel that grows down from the band is mirrored.
+            if (VerticalFlow == VerticalFlow.Down)
             {
                 FlipVertical(ycoord);
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using LORBEREL.Common;
 using LORBEREL.Common.Dom;
+using LORBEREL.Core.Impa.ScaleTransformation.Implementation.General;
 using LORBEREL.Core.Visuals;
 
 namespace Lorberel.Tests
@@ -12,6 +13,19 @@ namespace Lorberel.Tests
     internal static class Build
     {
         public static readonly DateTime Start = new DateTime(2026, 1, 1);
+
+        public static readonly WorkingDays AllDays = (WorkingDays)127;
+
+        /// <summary>
+        /// A scale of 100 days from Start on which every hour counts: day d of 100 maps to d% of the width.
+        /// </summary>
+        public static WorkingHourScaleTransformation Scale()
+        {
+            return new WorkingHourScaleTransformation(
+                new DateTimeRange { Start = Start, End = Start.AddDays(100) },
+                new TimeConfiguration { WorkdayEnd = TimeSpan.FromHours(24) },
+                AllDays);
+        }
 
         public static TextVisual Text(string text)
         {
@@ -38,7 +52,7 @@ namespace Lorberel.Tests
         public static T MilestoneVisual<T>(int day, string title, ShapeTypes shapeType = ShapeTypes.Triangle, MilestoneShapes shape = MilestoneShapes.Triangle, bool hasPole = true) where T : MilestoneVisual, new()
         {
             var milestone = Milestone(day, shape, hasPole);
-            return new T { DataContext = milestone, Details = Details(milestone, title), Marker = Marker(shapeType) };
+            return new T { DataContext = milestone, Details = Details(milestone, title), Marker = Marker(shapeType), MarkerHorizontalAlignment = HorizontalAlignment.Center };
         }
 
         public static MilestonesClusterVisual Cluster(params int[] days)
