@@ -604,6 +604,8 @@ namespace LORBEREL.Core.Visuals
                 TodayMarkerElement.Transform = LORBEREL.Common.LayoutTransformTypes.ScaleMirrorX;
                 TodayMarkerElement.Visibility = LORBEREL.Common.Visibility.Visible;
                 todayText.Visibility = LORBEREL.Common.Visibility.Visible;
+                TodayMarkerElement.Position = new LORBEREL.Common.Point(TodayMarkerElement.Position.X, this.ScaleContainer.Position.Y + this.ScaleContainer.Size.Height);
+                todayText.Position = new LORBEREL.Common.Point(todayText.Position.X, TodayMarkerElement.Position.Y + TodayMarkerElement.Size.Height);
                 var elapsedTimeVisual = this.ElapsedTime as LORBEREL.Core.Visuals.ElapsedTimeVisual;
                 if (!((LORBEREL.Core.Visuals.ElapsedTimeVisual)(this.ElapsedTime as LORBEREL.Core.Visuals.ElapsedTimeVisual)).FillParentHeight)
                 {

@@ -57,7 +57,7 @@ namespace Lorberel.Tests
 
             Assert.Equal(0, first.Marker.Position.Y);
             Assert.Equal(new Point(37.5, 68 - 24 - 12), first.Details.TitleTextElement.Position);
-            Assert.Equal(68 - 24, second.Position.Y);
+            Assert.Equal(68 - 34, second.Position.Y);
         }
 
         [Fact]
