@@ -10,6 +10,13 @@ namespace Lorberel.Tests
     /// <summary>
     /// Builds the visuals a caller hands to the library. Text is 10pt: 5 wide a character, 12 high a line.
     /// </summary>
+    internal class Parameters : IConnectorLayoutParameters
+    {
+        public double MinConnectorSegmentLength { get; set; } = 5;
+
+        public double MaxDistanceToCompressTwoConnectors { get; set; } = 2;
+    }
+
     internal static class Build
     {
         public static readonly DateTime Start = new DateTime(2026, 1, 1);
