@@ -140,7 +140,7 @@ namespace LORBEREL.Core.Visuals
       Timeband.Measure(availableSize);
 
       // 2. Set HorizontalScale.HostrectangleX to first segments device x
-      var hostrectangleX = Timeband.MeasureStartCaps(Timeband.LeftEndCaps) + Timeband.ScaleContainer.Margin.Left + Timeband.ScaleContainer.Padding.Left;
+      var hostrectangleX = Timeband.GetHorizontalExtent(Timeband.LeftEndCaps) + Timeband.ScaleContainer.Margin.Left + Timeband.ScaleContainer.Padding.Left;
 
       SetFirstSwimlaneWidth(hostrectangleX);
 
@@ -875,20 +875,20 @@ namespace LORBEREL.Core.Visuals
 
     private void ArrangeMilestoneClusterConnectors(double maxDistance)
     {
-      // The lists are copied before any cluster connectors are added, so GetClusterConnectors only
+      // The lists are copied before any cluster connectors are added, so CreateSxmlClusterConnectorsForDetails only
       // sees connectors that existed before this method ran.
       var topConnectors = new List<ConnectorVisual>(TopConnectorsPanel.Items);
       var bottomConnectors = new List<ConnectorVisual>(BottomConnectorsPanel.Items);
 
       foreach (var cluster in TopMilestonePanel.MilestoneClusters)
       {
-        var connectors = ProcessMilestoneConnectors.GetClusterConnectors(cluster, false, topConnectors, maxDistance);
+        var connectors = ProcessMilestoneConnectors.CreateSxmlClusterConnectorsForDetails(cluster, false, topConnectors, maxDistance);
         TopConnectorsPanel.AddConnectors(connectors);
       }
 
       foreach (var cluster in BottomMilestonePanel.MilestoneClusters)
       {
-        var connectors = ProcessMilestoneConnectors.GetClusterConnectors(cluster, true, bottomConnectors, maxDistance);
+        var connectors = ProcessMilestoneConnectors.CreateSxmlClusterConnectorsForDetails(cluster, true, bottomConnectors, maxDistance);
         BottomConnectorsPanel.AddConnectors(connectors);
       }
     }
