@@ -1,3 +1,4 @@
+using System;
 using LORBEREL.Common;
 using LORBEREL.Common.Dom;
 using LORBEREL.Core.Impa.ScaleTransformation;
@@ -66,12 +67,12 @@ namespace LORBEREL.Core.Visuals
 
         internal override double HeightAbove
         {
-            get { return System.Math.Max(0, TopRelatedMilestonesPanel.Size.Height - Size.Height / 2); }
+            get { return Math.Max(0, TopRelatedMilestonesPanel.Size.Height - Size.Height / 2); }
         }
 
         internal override double HeightBelow
         {
-            get { return System.Math.Max(0, BottomRelatedMilestonesPanel.Size.Height - Size.Height / 2); }
+            get { return Math.Max(0, BottomRelatedMilestonesPanel.Size.Height - Size.Height / 2); }
         }
 
         internal override void MeasureByDate(Rectangle markerRectangle, IScaleTransformation scaleTransformation, double height)

@@ -72,21 +72,18 @@ namespace LORBEREL.Core.Visuals.Connectors
                 }
                 else
                 {
+                    // The clusters' cuts go in first; the milestones' cuts, the visible pieces and
+                    // their names are done as for the milestone panels' own connectors.
                     ElementsIntersection.CalculateFullSegmentForVertical(connector);
                     foreach (var segment in connector.FullSegments)
                     {
-                        crossed.ForEach(item => ProcessMilestoneConnectors.CalculateIntersectionWithDateAndTitle(item, segment));
                         foreach (var detail in clusters.SelectMany(cluster => cluster.Details.MilestonesList))
                         {
                             ProcessMilestoneConnectors.CalculateIntersectionWithDateAndTitle(detail, segment);
                         }
-
-                        connector.VisibleSegments = ElementsIntersection.CalculateNonOverlappingSegments(segment.Key, segment.Value);
                     }
 
-                    var name = VisualMilestoneConnectorNameGenerator.GenerateSegmentName(milestone.DataContext.Id, connectedElement);
-                    connector.VisibleSegments.ForEach(segment => segment.Name = name);
-                    connector.SetSegmentsAsVisualChildren();
+                    ProcessMilestoneConnectors.CalculateIntersectionWithOtherMilestones(connector, crossed, milestone.DataContext.Id);
                 }
 
                 connectors.Add(connector);
