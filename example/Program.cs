@@ -174,7 +174,7 @@ namespace Lorberel.Example
             return new T
             {
                 DataContext = milestone,
-                MarkerHorizontalAlignment = HorizontalAlignment.Center,
+                MarkerHorizontalAlignment = shape == ShapeTypes.Ball ? HorizontalAlignment.Left : HorizontalAlignment.Center,
                 Details = new MilestoneDetailsVisual { DataContext = milestone, TitleTextElement = Text(title), DateTextElement = Text(milestone.Date.ToString("d MMM")) },
                 Marker = new ShapeVisual { ShapeType = shape, MaxWidth = 10, MaxHeight = 10 }
             };

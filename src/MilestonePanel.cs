@@ -266,7 +266,11 @@ namespace LORBEREL.Core.Visuals
                 Pbb = pbb,
                 MilestoneXPosition = clusterXpos,
                 MilestoneId = visual.Id,
-                Bottom = 0d
+                Bottom = 0d,
+                // The cluster is drawn on the band from its X rightward, so its box is fixed there.
+                Position = PbbPosition.Right,
+                Top = pbb.Height,
+                TopIsCustom = true
             };
 
             return impaItemData;

@@ -43,6 +43,9 @@ namespace Lorberel.Tests
             Assert.Equal(new[] { new Point(48, 12), new Point(48, 24), new Point(48, 48), new Point(48, 68) }, Ends(connectors[1].VisibleSegments));
             var name = VisualMilestoneConnectorNameGenerator.GenerateSegmentName(milestones[1].DataContext.Id, ConnectedElement.Timeband);
             Assert.All(connectors[1].VisibleSegments, segment => Assert.Equal(name, segment.Name));
+            var lineColor = milestones[1].DataContext.Style.ConnectorStyle.LineColor;
+            Assert.All(connectors[1].VisibleSegments, segment => Assert.Same(lineColor, segment.Background));
+            Assert.All(connectors[1].VisibleSegments, segment => Assert.Equal(lineColor.Color, segment.ForegroundColor));
             Assert.Equal(connectors[1].VisibleSegments, connectors[1].VisualChildren);
 
             milestones[0].Details.DateTextElement.Visibility = Visibility.Hidden;

@@ -88,6 +88,48 @@ namespace Lorberel.Tests
         }
 
         [Fact]
+        public void ALabelListedBeforeACustomPositionKeepsClearOfIt()
+        {
+            var auto = Build.MilestoneVisual<MilestoneVisual>(50, "Auto");
+            var custom = Build.MilestoneVisual<MilestoneVisual>(50, "Fixed");
+            custom.DataContext.Position.IsCustom = true;
+            custom.DataContext.Position.CustomOffset = 0.1;
+            var panel = Layout(VerticalFlow.Up, auto, custom);
+
+            Assert.Equal(74, panel.Size.Height);
+            Assert.Equal(24, custom.Position.Y);
+            Assert.Equal(0, auto.Position.Y);
+        }
+
+        [Fact]
+        public void AMarkerNearTheEdgeStaysOnItsDate()
+        {
+            var milestone = Build.MilestoneVisual<MilestoneVisual>(4, "ABCDEFGHIJKLMNOP");
+            var panel = Panel(new MilestonePanel(null), VerticalFlow.Up, milestone);
+            panel.MarkerRectangle = new Rectangle(new Point(30, 0), Room);
+            panel.Measure(new Size(560, 500));
+            panel.Arrange(Room);
+
+            Assert.Equal(80, milestone.Details.TitleTextElement.Size.Width);
+            Assert.Equal(20, milestone.Marker.Position.X + milestone.Marker.Size.Width / 2);
+        }
+
+        [Fact]
+        public void LabelsKeepClearOfAClusterWhereItIsDrawn()
+        {
+            var cluster = Build.Cluster(50, 52);
+            var beside = Build.MilestoneVisual<MilestoneVisual>(54, "Kilo");
+            var panel = Panel(new MilestonePanel(null), VerticalFlow.Up, beside);
+            panel.AddCluster(cluster);
+            panel.Measure(Room);
+            panel.Arrange(Room);
+
+            Assert.Equal(82, panel.Size.Height);
+            Assert.Equal(new Point(260, 24), cluster.Details.MilestonesList[0].TitleTextElement.Position);
+            Assert.Equal(24, beside.Details.DateTextElement.Bottom);
+        }
+
+        [Fact]
         public void ClustersAreCentredBetweenTheirDatesOnTheBandEdge()
         {
             var cluster = Build.Cluster(20, 30);

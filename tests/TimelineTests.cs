@@ -3,6 +3,7 @@ using System.Linq;
 using LORBEREL.Common;
 using LORBEREL.Common.Dom;
 using LORBEREL.Core.Visuals;
+using LORBEREL.Core.Visuals.Connectors;
 using Xunit;
 
 namespace Lorberel.Tests
@@ -89,6 +90,36 @@ namespace Lorberel.Tests
         }
 
         [Fact]
+        public void EmptyMilestonePanelsTakeNoRoom()
+        {
+            var timeline = Timeline();
+            timeline.TopTaskPanel.AddItem(Task(20, 40));
+            timeline.BottomTaskPanel.AddItem(Task(20, 40));
+            Layout(timeline);
+
+            Assert.Equal(0, timeline.TopMilestonePanel.Size.Height);
+            Assert.Equal(200, timeline.TopTaskPanel.Bottom);
+            Assert.Equal(timeline.Timeband.TodayTextElement.Bottom, timeline.BottomTaskPanel.Position.Y);
+        }
+
+        [Fact]
+        public void BarsOfARowShareABaselineAndTheirMilestonesAreMeasuredInTheTimelinesFrame()
+        {
+            var timeline = Timeline();
+            var plain = Task(10, 40);
+            var withMilestone = (TaskVisualExtended)Task(60, 95, new TaskVisualExtended(null));
+            var nearTheEnd = Build.MilestoneVisual<MilestoneOnTaskVisual>(90, "Title");
+            withMilestone.TopRelatedMilestonesPanel.AddItem(nearTheEnd);
+            timeline.TopTaskPanel.AddItem(plain);
+            timeline.TopTaskPanel.AddItem(withMilestone);
+            Layout(timeline);
+
+            Assert.Equal(new Size(25, 34), nearTheEnd.DesiredSize);
+            Assert.Equal(withMilestone.Position.Y, plain.Position.Y);
+            Assert.Equal(200, plain.Bottom);
+        }
+
+        [Fact]
         public void TheTodayMarkerMovesToTheFreeSideOrHidesWhenBothAreTaken()
         {
             var timeline = Timeline();
@@ -132,6 +163,7 @@ namespace Lorberel.Tests
             Assert.Equal(new[] { 1f, 1f, 3f }, connectors.Select(connector => connector.LineWeight));
             Assert.Equal(new[] { 1, 1, 2 }, connectors.Select(connector => connector.VisibleSegments.Count));
             Assert.All(connectors, connector => Assert.EndsWith("1", connector.VisibleSegments[0].Name));
+            Assert.All(connectors.SelectMany(connector => connector.VisibleSegments), segment => Assert.StartsWith("TimebandConnector_", segment.Name));
             Assert.EndsWith("2", connectors[2].VisibleSegments[1].Name);
             Assert.Equal(35 + 4.3 * 10.2 - 12.5 + 1.5 + 5, connectors[1].VisibleSegments[0].Point2.X, 3);
             Assert.Equal(200, connectors[1].VisibleSegments[0].Point2.Y);
@@ -156,6 +188,27 @@ namespace Lorberel.Tests
             Assert.Equal(task.Position.Y, connectors[0].VisibleSegments.Last().Point2.Y);
             Assert.Equal(new[] { label.Details.TitleTextElement.Position.Y, 200 }, connectors[1].VisibleSegments.Select(segment => segment.Point2.Y));
             Assert.Equal(label.Details.DateTextElement.Bottom, connectors[1].VisibleSegments[1].Point1.Y);
+        }
+
+        [Fact]
+        public void AMilestoneOnATaskIsCutByTheLabelsOfMilestonesOnOtherTasks()
+        {
+            var timeline = Timeline();
+            var inner = (TaskVisualExtended)Task(20, 60, new TaskVisualExtended(null));
+            var outer = (TaskVisualExtended)Task(40, 80, new TaskVisualExtended(null));
+            var crossed = Build.MilestoneVisual<MilestoneOnTaskVisual>(50, "OT", ShapeTypes.Ball, MilestoneShapes.Vertical);
+            var crossing = Build.MilestoneVisual<MilestoneOnTaskVisual>(52, "OU", ShapeTypes.Ball, MilestoneShapes.Vertical);
+            crossed.MarkerHorizontalAlignment = crossing.MarkerHorizontalAlignment = HorizontalAlignment.Left;
+            inner.TopRelatedMilestonesPanel.AddItem(crossed);
+            outer.TopRelatedMilestonesPanel.AddItem(crossing);
+            timeline.TopTaskPanel.AddItem(inner);
+            timeline.TopTaskPanel.AddItem(outer);
+            Layout(timeline);
+
+            var name = VisualMilestoneConnectorNameGenerator.GenerateSegmentName(crossing.DataContext.Id, ConnectedElement.Timeband);
+            var pieces = timeline.TopConnectorsPanel.Items.Single(connector => connector.VisibleSegments[0].Name.StartsWith(name)).VisibleSegments;
+            var ends = pieces.SelectMany(piece => new[] { piece.Point1.Y, piece.Point2.Y }).Skip(1);
+            Assert.Equal(new[] { crossed.Details.TitleTextElement.Position.Y, crossed.Details.DateTextElement.Bottom, 200 }, ends);
         }
 
         [Fact]

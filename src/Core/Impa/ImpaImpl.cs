@@ -10,9 +10,11 @@ namespace LORBEREL.Core.Impa
     public class ImpaImpl
     {
         /// <summary>
-        /// Reserved items are obstacles where they stand. Every other item, in list order, gets its
-        /// Left from its Position, kept inside the width; a custom top stays, any other box takes
-        /// the lowest bottom at or above its MinBottom where it overlaps no box placed before it.
+        /// Reserved items are obstacles where they stand. Every other item gets its Left from its
+        /// Position, even past either edge, so its marker stays on its date. Items with a custom
+        /// top keep it and are placed first, so they are obstacles too; the rest, in list order,
+        /// take the lowest bottom at or above their MinBottom where they overlap no box placed
+        /// before them.
         /// </summary>
         public void PlaceMilestones(List<ImpaItemData> items, double width, ImpaOptions options)
         {
@@ -25,9 +27,9 @@ namespace LORBEREL.Core.Impa
                 placed.Add(item);
             }
 
-            foreach (var item in items.Where(item => !item.IsReserved))
+            foreach (var item in items.Where(item => !item.IsReserved).OrderBy(item => !item.TopIsCustom))
             {
-                item.Left = Math.Max(0, Math.Min(GetPreferredLeft(item), width - item.Pbb.Width));
+                item.Left = GetPreferredLeft(item);
                 if (!item.TopIsCustom)
                 {
                     item.Bottom = placed.Select(other => other.Top + spacing)

@@ -35,6 +35,14 @@ namespace LORBEREL.Core.Visuals
         }
 
         /// <summary>
+        /// A panel with nothing in it desires no height; any other desires the room it is offered.
+        /// </summary>
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            return VisualChildren.Count == 0 ? new Size(availableSize.Width, 0) : base.MeasureOverride(availableSize);
+        }
+
+        /// <summary>
         /// Mirrors every visual in the panel, children included, upside down within the given
         /// height from the panel's top.
         /// </summary>

@@ -125,7 +125,7 @@ namespace LORBEREL.Core.Visuals
         {
             foreach (var item in _items)
             {
-                item.Task.LegacyTask.MeasureByDate(MarkerRectangle, ScaleTransformation, availableSize.Height);
+                item.Task.LegacyTask.MeasureByDate(MarkerRectangle, ScaleTransformation, availableSize);
             }
 
             return new Size(availableSize.Width, _items.Select(item => item.Task.LegacyTask.DesiredSize.Height).DefaultIfEmpty().Max());

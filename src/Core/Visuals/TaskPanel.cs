@@ -23,7 +23,7 @@ namespace LORBEREL.Core.Visuals
         {
             foreach (var task in _items)
             {
-                task.MeasureByDate(MarkerRectangle, ScaleTransformation, availableSize.Height);
+                task.MeasureByDate(MarkerRectangle, ScaleTransformation, availableSize);
             }
 
             return base.MeasureOverride(availableSize);
@@ -45,7 +45,9 @@ namespace LORBEREL.Core.Visuals
                 row.Add(task);
             }
 
-            var heights = rows.Select(row => row.Max(task => task.HeightAbove + task.Size.Height + task.HeightBelow)).ToList();
+            // The bars of a row share one baseline, below the row's largest HeightAbove.
+            var baselines = rows.Select(row => row.Max(task => task.HeightAbove)).ToList();
+            var heights = rows.Select((row, index) => baselines[index] + row.Max(task => task.Size.Height + task.HeightBelow)).ToList();
             var height = heights.Sum();
             var distanceFromBand = 0d;
             for (var index = 0; index < rows.Count; index++)
@@ -53,7 +55,7 @@ namespace LORBEREL.Core.Visuals
                 var rowTop = VerticalFlow == VerticalFlow.Down ? distanceFromBand : height - distanceFromBand - heights[index];
                 foreach (var task in rows[index])
                 {
-                    task.Position = new Point(task.Left, Position.Y + rowTop + task.HeightAbove);
+                    task.Position = new Point(task.Left, Position.Y + rowTop + baselines[index]);
                 }
 
                 distanceFromBand += heights[index];

@@ -28,13 +28,14 @@ namespace LORBEREL.Core.Visuals
         }
 
         /// <summary>
-        /// Sets Left to the start date's X and measures the bar as wide as its dates.
+        /// Sets Left to the start date's X and measures the bar as wide as its dates and as high
+        /// as the room offered.
         /// </summary>
-        internal virtual void MeasureByDate(Rectangle markerRectangle, IScaleTransformation scaleTransformation, double height)
+        internal virtual void MeasureByDate(Rectangle markerRectangle, IScaleTransformation scaleTransformation, Size availableSize)
         {
             Left = markerRectangle.Position.X + scaleTransformation.DateToSegmentPosition(DataContext.Start, markerRectangle.Size.Width);
             var dates = new DateTimeRange { Start = DataContext.Start, End = DataContext.End };
-            Measure(new Size(scaleTransformation.DateRangeToSegmentWidth(dates, markerRectangle.Size.Width), height));
+            Measure(new Size(scaleTransformation.DateRangeToSegmentWidth(dates, markerRectangle.Size.Width), availableSize.Height));
         }
     }
 
@@ -75,22 +76,20 @@ namespace LORBEREL.Core.Visuals
             get { return Math.Max(0, BottomRelatedMilestonesPanel.Size.Height - Size.Height / 2); }
         }
 
-        internal override void MeasureByDate(Rectangle markerRectangle, IScaleTransformation scaleTransformation, double height)
+        /// <summary>
+        /// The panels set each Left in the timeline's frame, so they are offered the room the
+        /// timeline's own milestone panels are.
+        /// </summary>
+        internal override void MeasureByDate(Rectangle markerRectangle, IScaleTransformation scaleTransformation, Size availableSize)
         {
             foreach (var panel in new[] { TopRelatedMilestonesPanel, BottomRelatedMilestonesPanel })
             {
-                panel.MarkerRectangle = new Rectangle(markerRectangle.Position, new Size(markerRectangle.Size.Width, height));
+                panel.MarkerRectangle = new Rectangle(markerRectangle.Position, new Size(markerRectangle.Size.Width, availableSize.Height));
                 panel.ScaleTransformation = scaleTransformation;
+                panel.Measure(availableSize);
             }
 
-            base.MeasureByDate(markerRectangle, scaleTransformation, height);
-        }
-
-        protected override Size MeasureOverride(Size availableSize)
-        {
-            TopRelatedMilestonesPanel.Measure(TopRelatedMilestonesPanel.MarkerRectangle.Size);
-            BottomRelatedMilestonesPanel.Measure(BottomRelatedMilestonesPanel.MarkerRectangle.Size);
-            return base.MeasureOverride(availableSize);
+            base.MeasureByDate(markerRectangle, scaleTransformation, availableSize);
         }
 
         /// <summary>

@@ -11,8 +11,8 @@ namespace LORBEREL.Core.Visuals.Connectors
     public static class ElementsIntersection
     {
         /// <summary>
-        /// Sets the connector's whole vertical line, from its position down its height, with no
-        /// hidden pieces yet.
+        /// Sets the connector's whole vertical line, from its position down its height, in the
+        /// connector's line type and colours, with no hidden pieces yet.
         /// </summary>
         public static void CalculateFullSegmentForVertical(ConnectorVisual connector)
         {
@@ -20,7 +20,9 @@ namespace LORBEREL.Core.Visuals.Connectors
             {
                 Point1 = connector.Position,
                 Point2 = new Point(connector.Position.X, connector.Position.Y + connector.Size.Height),
-                LineType = connector.LineType
+                LineType = connector.LineType,
+                ForegroundColor = connector.ForegroundColor,
+                Background = connector.Background
             };
             connector.FullSegments = new Dictionary<Segment, List<Segment>> { { segment, new List<Segment>() } };
         }
@@ -120,6 +122,7 @@ namespace LORBEREL.Core.Visuals.Connectors
             {
                 Point1 = new Point(segment.Point1.X + start * deltaX, segment.Point1.Y + start * deltaY),
                 Point2 = new Point(segment.Point1.X + end * deltaX, segment.Point1.Y + end * deltaY),
+                Name = segment.Name,
                 LineType = segment.LineType,
                 ForegroundColor = segment.ForegroundColor,
                 Background = segment.Background

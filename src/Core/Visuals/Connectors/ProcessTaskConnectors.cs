@@ -25,15 +25,16 @@ namespace LORBEREL.Core.Visuals.Connectors
         }
 
         /// <summary>
-        /// The lines joining each task's milestones to the timeband's edge at bandY.
+        /// The lines joining each task's milestones to the timeband's edge at bandY, cut at the
+        /// milestones on every task of the panel.
         /// </summary>
         public List<ConnectorVisual> GetMilestoneOnTaskConnectorsForTopPanel(List<TaskVisual> tasks, List<MilestoneVisual> milestones, List<MilestonesClusterVisual> clusters, double bandY, IConnectorOperations connectorOperations, IConnectorLayoutParameters connectorLayoutParameters)
         {
             var connectors = new List<ConnectorVisual>();
+            var crossed = tasks.OfType<TaskVisualExtended>().SelectMany(GetRelatedMilestones).Concat(milestones).ToList();
             foreach (var task in tasks.OfType<TaskVisualExtended>())
             {
-                var related = GetRelatedMilestones(task);
-                AddConnectors(related, connectorOperations, bandY, ConnectedElement.Timeband, related.Concat(milestones).ToList(), clusters, connectorLayoutParameters, connectors, false);
+                AddConnectors(GetRelatedMilestones(task), connectorOperations, bandY, ConnectedElement.Timeband, crossed, clusters, connectorLayoutParameters, connectors, false);
             }
 
             return connectors;
