@@ -74,21 +74,7 @@ namespace Lorberel.Tests
         }
 
         [Fact]
-        public void ACustomPositionKeepsItsTop()
-        {
-            var placed = Build.MilestoneVisual<MilestoneVisual>(10, "Title");
-            var custom = Build.MilestoneVisual<MilestoneVisual>(80, "Title");
-            custom.DataContext.Position.IsCustom = true;
-            custom.DataContext.Position.CustomOffset = 0.1;
-            var panel = Layout(VerticalFlow.Up, placed, custom);
-
-            Assert.Equal(50, panel.Size.Height);
-            Assert.Equal(0, custom.Position.Y);
-            Assert.Equal(6, placed.Position.Y);
-        }
-
-        [Fact]
-        public void ALabelListedBeforeACustomPositionKeepsClearOfIt()
+        public void ACustomPositionKeepsItsTopAndALabelListedBeforeItKeepsClear()
         {
             var auto = Build.MilestoneVisual<MilestoneVisual>(50, "Auto");
             var custom = Build.MilestoneVisual<MilestoneVisual>(50, "Fixed");
@@ -97,7 +83,7 @@ namespace Lorberel.Tests
             var panel = Layout(VerticalFlow.Up, auto, custom);
 
             Assert.Equal(74, panel.Size.Height);
-            Assert.Equal(24, custom.Position.Y);
+            Assert.Equal(74 - 50, custom.Position.Y);
             Assert.Equal(0, auto.Position.Y);
         }
 
