@@ -120,6 +120,48 @@ namespace Lorberel.Tests
         }
 
         [Fact]
+        public void BarsOfASwimlaneRowShareABaseline()
+        {
+            var timeline = Timeline();
+            var withMilestone = (TaskVisualExtended)Task(60, 90, new TaskVisualExtended(null));
+            withMilestone.TopRelatedMilestonesPanel.AddItem(Build.MilestoneVisual<MilestoneOnTaskVisual>(70, "On lane"));
+            var lane = Lane(timeline, withMilestone);
+            var plain = new SwimlaneTaskVisual { LegacyTask = Task(10, 30) };
+            lane.ItemsPanel.First().AddItem(new SwimlaneItemVisual { VisualType = SwimlaneItemType.Task, Task = plain });
+            timeline.BottomSwimlanesPanel.AddItem(lane);
+            Layout(timeline);
+
+            Assert.Equal(withMilestone.Position.Y, plain.Position.Y);
+            Assert.True(plain.Position.Y > lane.Position.Y);
+        }
+
+        [Fact]
+        public void AStackedMilestonesPoleSpansTheGapBetweenItsLabelAndItsMarker()
+        {
+            var timeline = Timeline();
+            var top = Build.MilestoneVisual<MilestoneVisual>(30, "ST");
+            var bottom = Build.MilestoneVisual<MilestoneVisual>(80, "SB");
+            var task = (TaskVisualExtended)Task(10, 50, new TaskVisualExtended(null));
+            var onTask = Build.MilestoneVisual<MilestoneOnTaskVisual>(40, "SO");
+            timeline.TopMilestonePanel.AddItem(top);
+            timeline.BottomMilestonePanel.AddItem(bottom);
+            task.TopRelatedMilestonesPanel.AddItem(onTask);
+            timeline.TopTaskPanel.AddItem(task);
+            Layout(timeline);
+
+            double[] Ends(ConnectorsPanel panel, MilestoneVisual milestone, ConnectedElement element)
+            {
+                var segments = panel.Items.Single(connector => connector.ConnectedElement == element && connector.Position.X == milestone.Marker.Position.X + 5).VisibleSegments;
+                return new[] { segments.First().Point1.Y, segments.Last().Point2.Y };
+            }
+
+            Assert.True(top.Details.Bottom < top.Marker.Position.Y);
+            Assert.Equal(new[] { top.Details.Bottom, 200 }, Ends(timeline.TopConnectorsPanel, top, ConnectedElement.Timeband));
+            Assert.Equal(new[] { 230, bottom.Details.Position.Y }, Ends(timeline.BottomConnectorsPanel, bottom, ConnectedElement.Timeband));
+            Assert.Equal(new[] { onTask.Details.Bottom, task.Position.Y }, Ends(timeline.TopConnectorsPanel, onTask, ConnectedElement.Task));
+        }
+
+        [Fact]
         public void TheTodayMarkerMovesToTheFreeSideOrHidesWhenBothAreTaken()
         {
             var timeline = Timeline();

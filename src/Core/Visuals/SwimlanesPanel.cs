@@ -133,18 +133,20 @@ namespace LORBEREL.Core.Visuals
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            var height = 0d;
+            var heightBelowBaseline = 0d;
             foreach (var item in _items)
             {
                 var task = item.Task.LegacyTask;
                 task.Arrange(task.DesiredSize);
                 item.Task.Arrange(task.Size);
                 item.Arrange(task.Size);
-                item.Position = new Point(task.Left, Position.Y + task.HeightAbove);
-                height = Math.Max(height, task.HeightAbove + task.Size.Height + task.HeightBelow);
+                heightBelowBaseline = Math.Max(heightBelowBaseline, task.Size.Height + task.HeightBelow);
             }
 
-            return new Size(finalSize.Width, height);
+            // The bars of the row share one baseline, below the row's largest HeightAbove.
+            var baseline = _items.Select(item => item.Task.LegacyTask.HeightAbove).DefaultIfEmpty().Max();
+            _items.ForEach(item => item.Position = new Point(item.Task.LegacyTask.Left, Position.Y + baseline));
+            return new Size(finalSize.Width, baseline + heightBelowBaseline);
         }
     }
 
