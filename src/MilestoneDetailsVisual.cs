@@ -142,14 +142,14 @@ namespace LORBEREL.Core.Visuals
             // right 4 give +3.
             var offset = (Padding.Left - Padding.Right)/2;
 
-            // CenterInStableWidth sets X from the child's width and finalSize only. This visual's
-            // Position.X is not added here.
+            // CenterInStableWidth centres the child in finalSize; this visual's Position.X is added,
+            // as in the Left and Right layouts.
             topVisualToArrange.Position = new Point(
-                topVisualToArrange.DesiredSize.CenterInStableWidth(finalSize.Width) + offset,
+                this.Position.X + topVisualToArrange.DesiredSize.CenterInStableWidth(finalSize.Width) + offset,
                 this.Position.Y + Padding.Top + topVisualToArrange.Margin.Top);
 
             bottomVisualToArrange.Position = new Point(
-                bottomVisualToArrange.DesiredSize.CenterInStableWidth(finalSize.Width) + offset,
+                this.Position.X + bottomVisualToArrange.DesiredSize.CenterInStableWidth(finalSize.Width) + offset,
                 (topVisualToArrange.GetBottom() + topVisualToArrange.Margin.Bottom + this.Spacing) + bottomVisualToArrange.Margin.Top);
         }
     }

@@ -123,7 +123,7 @@ namespace LORBEREL.Core.Visuals
                 // The title goes left of the marker, so its room is Left minus the marker width,
                 // its margins and the gap.
                 w = x - ( Marker.DesiredSize.Width + Marker.Margin.Left + Marker.Margin.Right + Gap);
-                if (w - (Marker.DesiredSize.Width + Marker.Margin.Left + Marker.Margin.Right) <= 0)
+                if (w <= 0)
                 {
                     w = Details.DesiredSize.Width;
                 }
@@ -190,7 +190,7 @@ namespace LORBEREL.Core.Visuals
 
         protected virtual Size ArrangeOverrideNonFlagAboveTimeband(Size finalSize)
         {
-            Details.Position = new Point(DesiredSize.Width - Details.DesiredSize.Width, Position.Y);
+            Details.Position = new Point((DesiredSize.Width - Details.DesiredSize.Width) / 2, Position.Y);
             Marker.Position = new Point(( finalSize.Width - Marker.Size.Width ) / 2, Position.Y + finalSize.Height - Marker.DesiredSize.Height);
 
             return new Size(DesiredSize);
@@ -245,7 +245,7 @@ namespace LORBEREL.Core.Visuals
             // Ball shapes with a marker at the side add the marker width; the vertical flag also
             // adds the marker margins and half the line weight; other shapes stack, so only the
             // wider part counts.
-            if (Marker.ShapeType == ShapeTypes.BallAbove || Marker.ShapeType == ShapeTypes.BallWithArrow)
+            if (Marker.ShapeType == ShapeTypes.Ball || Marker.ShapeType == ShapeTypes.BallAbove || Marker.ShapeType == ShapeTypes.BallWithArrow)
             {
                 width = width + Marker.DesiredSize.Width;
                 height = Math.Max(height, Marker.DesiredSize.Height);

@@ -18,7 +18,9 @@ namespace LORBEREL.Core.Visuals
                 ElementsIntersection.CalculateFullSegmentForVertical(connector);
             }
             // Each full segment is keyed by the whole line, and its value collects the pieces
-            // hidden behind milestone labels before the visible parts are computed.
+            // hidden behind milestone labels before the visible parts are computed. The visible
+            // parts of every full segment are collected in one list.
+            connector.VisibleSegments = new List<Segment>();
             if (connector.FullSegments != null)
                 foreach (var segment in connector.FullSegments)
                 {
@@ -29,9 +31,6 @@ namespace LORBEREL.Core.Visuals
                         CalculateIntersectionWithDateAndTitle(item, segment);
                     }
 
-                    // VisibleSegments is replaced on every pass of the outer loop, so when there
-                    // are several full segments only the last one's visible parts survive.
-                    connector.VisibleSegments = new List<Segment>();
                     // calculates intersection between the segment and other visual elements
                     connector.VisibleSegments.AddRangeIfNotNull(ElementsIntersection.CalculateNonOverlappingSegments(segment.Key, segment.Value));
 

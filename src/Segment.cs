@@ -63,22 +63,29 @@ namespace LORBEREL.Core.Visuals
         }
 
         /// <summary>
-        /// Equality ignores direction, so a segment equals its reverse. The cast throws for a
-        /// non-Segment argument, and GetHashCode is not overridden to match, so hashed lookups do
-        /// not follow this equality.
+        /// Equality ignores direction, so a segment equals its reverse. Null or any other type is
+        /// not equal.
         /// </summary>
         public override bool Equals(object obj)
         {
-            var segment = (Segment)obj;
-            if ((Point1.Equals(segment.Point1) &&
+            if (obj is Segment segment &&
+                ((Point1.Equals(segment.Point1) &&
                  Point2.Equals(segment.Point2)) ||
                 (Point2.Equals(segment.Point1) &&
-                 Point1.Equals(segment.Point2)))
+                 Point1.Equals(segment.Point2))))
             {
                 return true;
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Matches Equals: a segment and its reverse get the same hash.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return Point1.GetHashCode() ^ Point2.GetHashCode();
         }
 
         /// <summary>

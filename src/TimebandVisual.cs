@@ -348,7 +348,7 @@ namespace LORBEREL.Core.Visuals
             {
                 // Scales are capped to the container's measured size minus padding, so their
                 // markings stay inside it.
-                scale.MaxHeight = ScaleContainer.DesiredHeight;
+                scale.MaxHeight = innerSize.Height;
                 scale.MaxWidth = innerSize.Width;
                 scale.Measure(innerSize);
             }

@@ -35,6 +35,7 @@ namespace LORBEREL.Core.Visuals
 
     public TimelineVisual(IConnectorLayoutParameters connectorLayoutParameters)
     {
+      _connectorLayoutParameters = connectorLayoutParameters;
       TopMilestonePanel = new MilestonePanel(connectorLayoutParameters) { VerticalFlow = VerticalFlow.Ascending };
       BottomMilestonePanel = new MilestonePanel(connectorLayoutParameters) { VerticalFlow = VerticalFlow.Descending };
       TopTaskPanel = new TaskPanel(connectorLayoutParameters) { VerticalFlow = VerticalFlow.Ascending };
@@ -45,7 +46,6 @@ namespace LORBEREL.Core.Visuals
       BottomSwimlanesPanel = new SwimlanesPanel(_connectorLayoutParameters);
       TopGridlinesPanel = new GridlinesPanel(_connectorLayoutParameters);
       BottomGridlinesPanel = new GridlinesPanel(_connectorLayoutParameters);
-      _connectorLayoutParameters = connectorLayoutParameters;
     }
 
     public ConnectorsPanel TopConnectorsPanel
@@ -655,9 +655,9 @@ namespace LORBEREL.Core.Visuals
       }
       else
       {
-        int actualDateY = (int)Timeband.TodayTextElement.Position.X;
-        int actualDateX = (int)(Timeband.ScaleContainer.Position.Y - Timeband.TodayMarkerElement.Size.Height - Timeband.TodayTextElement.Size.Height);
-        int actualDateX2 = (int)(Timeband.TodayTextElement.Position.X + Timeband.TodayTextElement.Size.Width);
+        int actualDateY = (int)Timeband.TodayMarkerElement.Position.X;
+        int actualDateX = (int)(Timeband.ScaleContainer.Position.Y - Timeband.TodayMarkerElement.Size.Height);
+        int actualDateX2 = (int)(Timeband.TodayMarkerElement.Position.X + Timeband.TodayMarkerElement.Size.Width);
         int actualDateY2 = (int)Timeband.ScaleContainer.Position.Y;
 
         topRowSpace = new Thickness(actualDateY, actualDateX, actualDateX2, actualDateY2);

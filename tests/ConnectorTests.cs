@@ -20,7 +20,7 @@ namespace Lorberel.Tests
 
         /// <summary>
         /// Two ball milestones above a band at 68: the later one's label stands higher, so its
-        /// line (x 48, from 12) crosses the earlier one's title (y 24 to 36) and date (36 to 48).
+        /// line (x 43, from 12) crosses the earlier one's title (y 24 to 36) and date (36 to 48).
         /// </summary>
         private static List<MilestoneVisual> LaidOutBalls()
         {
@@ -39,8 +39,8 @@ namespace Lorberel.Tests
             var connectors = ProcessMilestoneConnectors.GetConnectors(milestones, 68, new ConnectorOperationsTopPanel(), new Parameters());
 
             Assert.Equal(2, connectors.Count);
-            Assert.Equal(new[] { new Point(43, 36), new Point(43, 68) }, Ends(connectors[0].VisibleSegments));
-            Assert.Equal(new[] { new Point(48, 12), new Point(48, 24), new Point(48, 48), new Point(48, 68) }, Ends(connectors[1].VisibleSegments));
+            Assert.Equal(new[] { new Point(38, 36), new Point(38, 68) }, Ends(connectors[0].VisibleSegments));
+            Assert.Equal(new[] { new Point(43, 12), new Point(43, 24), new Point(43, 48), new Point(43, 68) }, Ends(connectors[1].VisibleSegments));
             var name = VisualMilestoneConnectorNameGenerator.GenerateSegmentName(milestones[1].DataContext.Id, ConnectedElement.Timeband);
             Assert.All(connectors[1].VisibleSegments, segment => Assert.Equal(name, segment.Name));
             var lineColor = milestones[1].DataContext.Style.ConnectorStyle.LineColor;
@@ -50,7 +50,11 @@ namespace Lorberel.Tests
 
             milestones[0].Details.DateTextElement.Visibility = Visibility.Hidden;
             connectors = ProcessMilestoneConnectors.GetConnectors(milestones, 68, new ConnectorOperationsTopPanel(), new Parameters());
-            Assert.Equal(new[] { new Point(48, 12), new Point(48, 24), new Point(48, 36), new Point(48, 68) }, Ends(connectors[1].VisibleSegments));
+            Assert.Equal(new[] { new Point(43, 12), new Point(43, 24), new Point(43, 36), new Point(43, 68) }, Ends(connectors[1].VisibleSegments));
+
+            var split = new ConnectorVisual { FullSegments = new Dictionary<Segment, List<Segment>> { { new Segment { Point1 = new Point(43, 12), Point2 = new Point(43, 30) }, new List<Segment>() }, { new Segment { Point1 = new Point(43, 40), Point2 = new Point(43, 68) }, new List<Segment>() } } };
+            ProcessMilestoneConnectors.CalculateIntersectionWithOtherMilestones(split, milestones, milestones[1].DataContext.Id);
+            Assert.Equal(new[] { new Point(43, 12), new Point(43, 24), new Point(43, 40), new Point(43, 68) }, Ends(split.VisibleSegments));
         }
 
         [Fact]

@@ -30,6 +30,9 @@ namespace Lorberel.Tests
             Assert.Equal(new Point(11, 21), child.Position);
             Assert.True(segment.Equals(new Segment { Point1 = new Point(13, 24), Point2 = new Point(10, 20) }));
             Assert.False(segment.Equals(new Segment { Point1 = new Point(10, 20), Point2 = new Point(13, 25) }));
+            Assert.False(segment.Equals(null));
+            Assert.False(segment.Equals(child));
+            Assert.Contains(new Segment { Point1 = new Point(13, 24), Point2 = new Point(10, 20) }, new HashSet<Segment> { segment });
         }
 
         [Fact]

@@ -41,11 +41,12 @@ namespace Lorberel.Tests
         public void DetailsArrangeTheirTextsInOrderAndAlignment(HorizontalAlignment alignment, bool dateAbove, double titleX, double titleY, double dateX, double dateY)
         {
             var details = Details(dateAbove, alignment);
+            details.Position = new Point(100, 50);
             details.Measure(Room);
             details.Arrange(new Size(40, 26));
 
-            Assert.Equal(new Point(titleX, titleY), details.TitleTextElement.Position);
-            Assert.Equal(new Point(dateX, dateY), details.DateTextElement.Position);
+            Assert.Equal(new Point(100 + titleX, 50 + titleY), details.TitleTextElement.Position);
+            Assert.Equal(new Point(100 + dateX, 50 + dateY), details.DateTextElement.Position);
         }
 
         [Fact]

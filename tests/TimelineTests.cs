@@ -207,7 +207,7 @@ namespace Lorberel.Tests
             Assert.All(connectors, connector => Assert.EndsWith("1", connector.VisibleSegments[0].Name));
             Assert.All(connectors.SelectMany(connector => connector.VisibleSegments), segment => Assert.StartsWith("TimebandConnector_", segment.Name));
             Assert.EndsWith("2", connectors[2].VisibleSegments[1].Name);
-            Assert.Equal(35 + 4.3 * 10.2 - 12.5 + 1.5 + 5, connectors[1].VisibleSegments[0].Point2.X, 3);
+            Assert.Equal(35 + 4.3 * 10.2 - 17.5 + 1.5 + 5, connectors[1].VisibleSegments[0].Point2.X, 3);
             Assert.Equal(200, connectors[1].VisibleSegments[0].Point2.Y);
             Assert.Equal(new[] { 168, 178, 190, 200d }, connectors[2].VisibleSegments.SelectMany(segment => new[] { segment.Point1.Y, segment.Point2.Y }));
             Assert.Equal(178, timeline.Timeband.TodayTextElement.Position.Y);
@@ -225,7 +225,7 @@ namespace Lorberel.Tests
             timeline.TopMilestonePanel.AddItem(label);
             Layout(timeline);
 
-            var connectors = timeline.TopConnectorsPanel.Items.Where(connector => connector.Position.X == 238).ToList();
+            var connectors = timeline.TopConnectorsPanel.Items.Where(connector => connector.Position.X == 233).ToList();
             Assert.Equal(new[] { ConnectedElement.Task, ConnectedElement.Timeband }, connectors.Select(connector => connector.ConnectedElement));
             Assert.Equal(task.Position.Y, connectors[0].VisibleSegments.Last().Point2.Y);
             Assert.Equal(new[] { label.Details.TitleTextElement.Position.Y, 200 }, connectors[1].VisibleSegments.Select(segment => segment.Point2.Y));
