@@ -190,7 +190,7 @@ namespace LORBEREL.Core.Visuals
 
         protected virtual Size ArrangeOverrideNonFlagAboveTimeband(Size finalSize)
         {
-            Details.Position = new Point((DesiredSize.Width - Details.DesiredSize.Width) / 2, Position.Y);
+            Details.Position = new Point(Details.DesiredSize.CenterInStableWidth(DesiredSize.Width), Position.Y);
             Marker.Position = new Point(( finalSize.Width - Marker.Size.Width ) / 2, Position.Y + finalSize.Height - Marker.DesiredSize.Height);
 
             return new Size(DesiredSize);
